@@ -87,7 +87,7 @@ namespace ManagementServer
 				? Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6))).Split(new[] { ':' }, 2)
 				: null;
 			bool accepted = credentials != null && site.Elements("user").Any(u => (string)u.Attribute("name") == credentials[0] && (string)u.Attribute("password") == credentials[1]);
-			Print("login " + (credentials == null ? "(no credentials)" : credentials[0]) + (accepted ? ": accepted" : ": refused"));
+			Print("login " + (credentials == null ? "(no credentials): challenged" : credentials[0] + (accepted ? ": accepted" : ": refused")));
 			if (!accepted)
 			{
 				context.Response.StatusCode = 401;
@@ -120,7 +120,7 @@ namespace ManagementServer
 			if (!validToken)
 			{
 				context.Response.StatusCode = 500;
-				Write(context, new XElement(Soap + "Envelope", new XElement(Soap + "Body", new XElement(Soap + "Fault",
+				Write(context, new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", Soap), new XElement(Soap + "Body", new XElement(Soap + "Fault",
 					new XElement("faultcode", "soap:Client"), new XElement("faultstring", "Invalid token")))).ToString());
 				return;
 			}
