@@ -38,14 +38,15 @@ namespace LPR.Tests
 		}
 
 		/// <summary>The example site and the matching registry settings, then a started server.</summary>
-		internal LPRService Start(Action<XElement> editSite = null)
+		internal LPRService Start(Action<XElement> editSite = null, bool writeSettings = true)
 		{
 			EditSite(site =>
 			{
 				site.Element("logService").SetAttributeValue("uri", Address + "LogService/LogService.asmx");
 				editSite?.Invoke(site);
 			}, true);
-			LPRServerRegistryHelper.UpdateServerInfo(new Uri(Address), "lpradmin", "Example-Passw0rd");
+			if (writeSettings)
+				LPRServerRegistryHelper.UpdateServerInfo(new Uri(Address), "lpradmin", "Example-Passw0rd");
 			Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\VideoOS\LPR\Server", "LPRServerId", LPRServerId);
 			lock (_calls) _calls.Clear();
 			lock (_log) _log.Clear();

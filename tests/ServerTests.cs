@@ -53,7 +53,7 @@ namespace LPR.Tests
 
 			_fixture.EditSite(site => site.Element("user").SetAttributeValue("password", "Example-Passw0rd"));
 			Assert.True(ServerFixture.WaitFor(() => (Status(Constants.LPRTrayControllerId).Errors & ServiceErrors.ConnectionError) == 0, 15));
-			Assert.True(_fixture.Called("RegisterService("));
+			Assert.True(ServerFixture.WaitFor(() => _fixture.Called("RegisterService("), 5));
 		}
 
 		[Fact]
@@ -78,6 +78,22 @@ namespace LPR.Tests
 
 			Assert.True(_fixture.Logged("Successfully reconnected to surveillance system."));
 			Assert.Equal(ServiceErrors.None, Status(ServerFixture.SiteId).Errors);
+		}
+
+		[Fact]
+		public void AFailedReconnectIsRetried()
+		{
+			// No token renewal in between: the retry must come from the failed reconnect itself.
+			VideoOS.Platform.SDK.Environment.TokenRenewalInterval = TimeSpan.FromMinutes(10);
+			_service = _fixture.Start();
+			VideoOS.Platform.SDK.Environment.TokenRenewalInterval = TimeSpan.FromSeconds(1);
+			_fixture.EditSite(site => site.Element("user").SetAttributeValue("password", "changed"));
+
+			ServerFixture.Client().SystemConfigurationHasChanged("", new SystemConfigurationHasChangedParams { ManagementServerId = ServerFixture.SiteId });
+			Assert.True(_fixture.Logged("Failed to reconnect to the surveillance system."));
+
+			_fixture.EditSite(site => site.Element("user").SetAttributeValue("password", "Example-Passw0rd"));
+			Assert.True(ServerFixture.WaitFor(() => (Status(Constants.LPRTrayControllerId).Errors & ServiceErrors.ConnectionError) == 0, 15));
 		}
 
 		[Fact]

@@ -210,9 +210,8 @@ namespace VideoOS.LPR.Server.SurveillanceSystemConnection
             else
             {
                 LPRService.FileLogger.LogInfo("Failed to reconnect to the surveillance system.");
-                // If the reconnect fails here, the connect timer is not started, so no automatic
-                // retry follows. Only a token event or another configuration change can lead to a
-                // new login.
+                // If we are not connected to the surveillance system, try to connect again later
+                _connectTimer.Start();
                 if (IsConnectedChanged != null)
                 {
                     IsConnectedChanged(this, new EventArgs());

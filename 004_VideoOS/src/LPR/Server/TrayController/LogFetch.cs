@@ -82,6 +82,8 @@ namespace VideoOS.LPR.Server.TrayController
                 _fileSystemWatcher = new FileSystemWatcher();
                 _fileSystemWatcher.IncludeSubdirectories = false;
             }
+            // Stopped while Path and Filter change: Mono's watcher does not restart itself on a new path.
+            _fileSystemWatcher.EnableRaisingEvents = false;
             _fileSystemWatcher.Path = currentDirectory.FullName;
             _fileSystemWatcher.Filter = currentFile;
 

@@ -115,8 +115,11 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                 if (_engineProcess != null)
                 {
                     // The engine is asked to exit through its input; it is killed only if it has
-                    // not exited within 3 seconds.
-                    _engineProcess.StandardInput.WriteLine("QUIT");
+                    // not exited within 3 seconds. An engine that has exited has no input to write to.
+                    if (!_engineProcess.HasExited)
+                    {
+                        _engineProcess.StandardInput.WriteLine("QUIT");
+                    }
 
                     var hasExited = _engineProcess.WaitForExit(3000);
                     _engineProcess.OutputDataReceived -= engineProcess_OutputDataReceivedShutdown;

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using VideoOS.LPR.Common.Config;
+using VideoOS.LPR.Common.WCF.DataContracts;
+using VideoOS.LPR.Server;
+using VideoOS.LPR.Server.TrayController;
+using Xunit;
+
+namespace LPR.Tests
+{
+	public class TrayTests : IClassFixture<ServerFixture>, IDisposable
+	{
+		readonly ServerFixture _fixture;
+		LPRService _service;
+
+		public TrayTests(ServerFixture fixture)
+		{
+			_fixture = fixture;
+		}
+
+		public void Dispose()
+		{
+			if (_service != null && _service.IsRunning)
+				_service.StopService();
+		}
+
+		[Fact]
+		public void TheLogViewGetsOnlyNewTextOnceTheLogExists()
+		{
+			string folder = Path.Combine(TestEnvironment.Folder, "log-" + Guid.NewGuid().ToString("N"));
+			string file = Path.Combine(folder, "LPRServer.log");
+			var received = new List<string>();
+			var fetch = new LogFetch(file) { MaxBytes = 64 };
+			fetch.MoreData += (sender, text) => { lock (received) if (text.Length > 0) received.Add(text); return true; };
+			Func<string> last = () => { lock (received) return received.LastOrDefault(); };
+			fetch.Start();
+			try
+			{
+				Directory.CreateDirectory(folder);
+				System.Threading.Thread.Sleep(500);
+				File.WriteAllText(file, "Starting LPR server.  #8E360915FD3179FBCE0002E288B157D0\n");
+				Assert.True(ServerFixture.WaitFor(() => last() == "Starting LPR server.", 5));
+
+				File.AppendAllText(file, "Token updated. #0123abc\n");
+				Assert.True(ServerFixture.WaitFor(() => last() == "Token updated. #0123abc", 5));
+
+				File.AppendAllText(file, new string('x', 100) + "\nend\n");
+				Assert.True(ServerFixture.WaitFor(() => last() == new string('x', 59) + Environment.NewLine + "end", 5));
+			}
+			finally
+			{
+				fetch.Stop();
+			}
+		}
+
+		[Fact]
+		public void TheAboutBoxShowsTheProductVersion()
+		{
+			using (var aboutBox = new AboutBox())
+			{
+				aboutBox.Init();
+
+				Assert.Equal("About XProtect LPR", aboutBox.Text);
+				Assert.Contains(aboutBox.Controls.Cast<Control>(), c => c.Text == "Calbevia XProtect LPR 1.0a (428)");
+			}
+		}
+
+		[Fact]
+		public void StatusPollingFollowsTheServer()
+		{
+			_service = _fixture.Start();
+			using (var commandClientManager = new CommandClientManager())
+			{
+				commandClientManager.Init();
+				Assert.True(ServerFixture.WaitFor(() => commandClientManager.ServiceStatus != null, 5));
+				Assert.Equal("Entrance LPR", commandClientManager.ServiceStatus.VideoSourceStatuses.Single().Name);
+
+				_service.StopService();
+				Assert.True(ServerFixture.WaitFor(() => commandClientManager.ServiceStatus == null, 5));
+				commandClientManager.Close();
+			}
+		}
+
+		[Fact]
+		public void SavedSettingsAreWhatTheServerConnectsWith()
+		{
+			// As the settings dialog saves them, from its address and port fields.
+			LPRServerRegistryHelper.UpdateServerInfo(new Uri("http://" + "localhost" + ":" + 18080), "lpradmin", "wrong");
+			_service = _fixture.Start(null, false);
+			Assert.True(_fixture.Logged("Invalid creadentials"));
+			_service.StopService();
+
+			LPRServerRegistryHelper.UpdateServerInfo(new Uri("http://" + "localhost" + ":" + 18080), "lpradmin", "Example-Passw0rd");
+			_service = _fixture.Start(null, false);
+			Assert.True(_fixture.Logged("Successfully connected to surveillance system."));
+			Assert.Equal(ServiceErrors.None, ServerFixture.Client().GetStatus("", new GetStatusParams { ManagementServerId = ServerFixture.SiteId }).Errors);
+		}
+	}
+}
