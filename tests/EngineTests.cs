@@ -12,25 +12,16 @@ using Xunit;
 
 namespace LPR.Tests
 {
-	public class EngineTests : IClassFixture<ServerFixture>, IDisposable
+	public class EngineTests : ServiceTests
 	{
 		const string Camera = "8d2f4b6a-1c3e-4a5b-9f7d-0e2c4a6b8d04";
-		readonly ServerFixture _fixture;
 		readonly string _feed = Path.Combine(Environment.CurrentDirectory, "feeds", Camera + ".txt");
-		LPRService _service;
 		IServerCommand _client;
 
-		public EngineTests(ServerFixture fixture)
+		public EngineTests(ServerFixture fixture) : base(fixture)
 		{
-			_fixture = fixture;
 			Directory.CreateDirectory(Path.GetDirectoryName(_feed));
 			File.Delete(_feed);
-		}
-
-		public void Dispose()
-		{
-			if (_service != null && _service.IsRunning)
-				_service.StopService();
 		}
 
 		Guid StartPreview(string countries, params string[] properties)

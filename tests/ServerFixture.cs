@@ -11,6 +11,7 @@ using VideoOS.LPR.Common.WCF;
 using VideoOS.LPR.Common.WCF.Client;
 using VideoOS.LPR.Server;
 using VideoOS.LPR.Server.Log;
+using Xunit;
 
 namespace LPR.Tests
 {
@@ -86,6 +87,24 @@ namespace LPR.Tests
 		public void Dispose()
 		{
 			_managementServer.Stop();
+		}
+	}
+
+	/// <summary>Base of the tests that start the server: stops it after each test.</summary>
+	public abstract class ServiceTests : IClassFixture<ServerFixture>, IDisposable
+	{
+		protected readonly ServerFixture _fixture;
+		protected LPRService _service;
+
+		protected ServiceTests(ServerFixture fixture)
+		{
+			_fixture = fixture;
+		}
+
+		public void Dispose()
+		{
+			if (_service != null && _service.IsRunning)
+				_service.StopService();
 		}
 	}
 }

@@ -10,20 +10,10 @@ using Xunit;
 
 namespace LPR.Tests
 {
-	public class ServerTests : IClassFixture<ServerFixture>, IDisposable
+	public class ServerTests : ServiceTests
 	{
-		readonly ServerFixture _fixture;
-		LPRService _service;
-
-		public ServerTests(ServerFixture fixture)
+		public ServerTests(ServerFixture fixture) : base(fixture)
 		{
-			_fixture = fixture;
-		}
-
-		public void Dispose()
-		{
-			if (_service != null && _service.IsRunning)
-				_service.StopService();
 		}
 
 		static GetStatusResp Status(Guid managementServerId) =>

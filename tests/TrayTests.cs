@@ -11,24 +11,14 @@ using Xunit;
 
 namespace LPR.Tests
 {
-	public class TrayTests : IClassFixture<ServerFixture>, IDisposable
+	public class TrayTests : ServiceTests
 	{
-		readonly ServerFixture _fixture;
-		LPRService _service;
-
-		public TrayTests(ServerFixture fixture)
+		public TrayTests(ServerFixture fixture) : base(fixture)
 		{
-			_fixture = fixture;
-		}
-
-		public void Dispose()
-		{
-			if (_service != null && _service.IsRunning)
-				_service.StopService();
 		}
 
 		[Fact]
-		public void TheLogViewGetsOnlyNewTextOnceTheLogExists()
+		public void TheLogViewWaitsForTheLogAndGetsOnlyNewText()
 		{
 			string folder = Path.Combine(TestEnvironment.Folder, "log-" + Guid.NewGuid().ToString("N"));
 			string file = Path.Combine(folder, "LPRServer.log");
@@ -36,19 +26,18 @@ namespace LPR.Tests
 			var fetch = new LogFetch(file) { MaxBytes = 64 };
 			fetch.MoreData += (sender, text) => { lock (received) if (text.Length > 0) received.Add(text); return true; };
 			Func<string> last = () => { lock (received) return received.LastOrDefault(); };
+			Directory.CreateDirectory(folder);
 			fetch.Start();
 			try
 			{
-				Directory.CreateDirectory(folder);
-				System.Threading.Thread.Sleep(500);
 				File.WriteAllText(file, "Starting LPR server.  #8E360915FD3179FBCE0002E288B157D0\n");
-				Assert.True(ServerFixture.WaitFor(() => last() == "Starting LPR server.", 5));
+				Assert.True(ServerFixture.WaitFor(() => last() == "Starting LPR server.", 5), "created: " + last());
 
 				File.AppendAllText(file, "Token updated. #0123abc\n");
-				Assert.True(ServerFixture.WaitFor(() => last() == "Token updated. #0123abc", 5));
+				Assert.True(ServerFixture.WaitFor(() => last() == "Token updated. #0123abc", 5), "appended: " + last());
 
 				File.AppendAllText(file, new string('x', 100) + "\nend\n");
-				Assert.True(ServerFixture.WaitFor(() => last() == new string('x', 59) + Environment.NewLine + "end", 5));
+				Assert.True(ServerFixture.WaitFor(() => last() == new string('x', 59) + Environment.NewLine + "end", 5), "capped: " + last());
 			}
 			finally
 			{
