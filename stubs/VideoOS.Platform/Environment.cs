@@ -1,6 +1,7 @@
 // Stand-in for the surveillance SDK: the SDK environment that logs in to the management server stand-in
 // and keeps the login token fresh.
 using System;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using VideoOS.Platform.Login;
@@ -95,11 +96,7 @@ namespace VideoOS.Platform.SDK
 			settings.RaiseTokenChanged();
 			if (fresh != null && EnvironmentManager.Instance.EnableConfigurationChangedService)
 			{
-				Item changed = null;
-				foreach (Item item in fresh.ChangedPluginItems(Configuration.Instance.LastSeen))
-				{
-					changed = item;
-				}
+				Item changed = fresh.ChangedPluginItems(Configuration.Instance.LastSeen).FirstOrDefault();
 				Configuration.Instance.LastSeen = fresh;
 				if (changed != null)
 				{

@@ -72,11 +72,9 @@ namespace VideoOS.LPR.Common.WCF
     /// <summary>
     /// The fault the server's operations throw.
     /// </summary>
-    [DataContract(Namespace = Namespace)]
+    [DataContract(Namespace = WebServiceSettings.Namespace)]
     public class ServiceFault
     {
-        private const string Namespace = WebServiceSettings.Namespace;
-
         public ServiceFault(ErrorCode errorCode, string message)
         {
             ErrorCode = errorCode;
