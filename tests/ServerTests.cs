@@ -53,7 +53,7 @@ namespace LPR.Tests
 
 			_fixture.EditSite(site => site.Element("user").SetAttributeValue("password", "changed"));
 			Assert.True(ServerFixture.WaitFor(() => _fixture.Logged("The connection to the surveillance system has been lost."), 5));
-			Assert.Equal(ServiceErrors.ConnectionError, Status(Constants.LPRTrayControllerId).Errors & ServiceErrors.ConnectionError);
+			Assert.True(ServerFixture.WaitFor(() => (Status(Constants.LPRTrayControllerId).Errors & ServiceErrors.ConnectionError) != 0, 5));
 
 			_fixture.EditSite(site => site.Element("user").SetAttributeValue("password", "Example-Passw0rd"));
 			Assert.True(ServerFixture.WaitFor(() => (Status(Constants.LPRTrayControllerId).Errors & ServiceErrors.ConnectionError) == 0, 15));

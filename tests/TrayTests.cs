@@ -26,11 +26,15 @@ namespace LPR.Tests
 			var fetch = new LogFetch(file) { MaxBytes = 64 };
 			fetch.MoreData += (sender, text) => { lock (received) if (text.Length > 0) received.Add(text); return true; };
 			Func<string> last = () => { lock (received) return received.LastOrDefault(); };
-			Directory.CreateDirectory(folder);
 			fetch.Start();
 			try
 			{
-				File.WriteAllText(file, "Starting LPR server.  #8E360915FD3179FBCE0002E288B157D0\n");
+				// The folder, then the file, as the server's logger creates them.
+				Directory.CreateDirectory(folder);
+				System.Threading.Thread.Sleep(500);
+				File.WriteAllText(file, "");
+				System.Threading.Thread.Sleep(500);
+				File.AppendAllText(file, "Starting LPR server.  #8E360915FD3179FBCE0002E288B157D0\n");
 				Assert.True(ServerFixture.WaitFor(() => last() == "Starting LPR server.", 5), "created: " + last());
 
 				File.AppendAllText(file, "Token updated. #0123abc\n");
