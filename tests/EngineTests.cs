@@ -86,6 +86,8 @@ namespace LPR.Tests
 		[Fact]
 		public void CountryModulesAreThoseInstalled()
 		{
+			// A host starts the service in a folder of its own: the server finds its engine all the same.
+			Environment.CurrentDirectory = TestEnvironment.Folder;
 			Guid id = StartPreview("FIN");
 
 			var modules = _client.GetIntradaCountryModules("", new GetIntradaCountryModulesParams { ManagementServerId = ServerFixture.SiteId }).CountryModules;

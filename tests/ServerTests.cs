@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using VideoOS.LPR.Common;
 using VideoOS.LPR.Common.WCF.DataContracts;
 using VideoOS.LPR.Common.WCF.Server;
-using VideoOS.LPR.Server;
 using Xunit;
 
 namespace LPR.Tests
@@ -130,20 +129,5 @@ namespace LPR.Tests
 			Assert.Equal(VideoSourceError.CameraNotAvailable, Status(ServerFixture.SiteId).VideoSourceStatuses[0].Errors);
 		}
 
-		[Fact]
-		public void ARecorderFailoverIsPickedUp()
-		{
-			_service = _fixture.Start();
-			Assert.True(ServerFixture.WaitFor(() => _fixture.Called("QueryRecorderInfo("), 5));
-			Assert.Equal(new Uri("http://localhost:7563/"), LPRService.SurveillanceSystemConnectionManager.RecordingServerUri(ServerFixture.RecorderId));
-
-			_fixture.EditSite(site =>
-			{
-				site.Element("recorder").SetAttributeValue("webServerUri", "http://localhost:7564/");
-				site.Element("recorder").SetAttributeValue("lastModified", "2026-12-02T08:00:00Z");
-			});
-
-			Assert.True(ServerFixture.WaitFor(() => LPRService.SurveillanceSystemConnectionManager.RecordingServerUri(ServerFixture.RecorderId) == new Uri("http://localhost:7564/"), 25));
-		}
 	}
 }

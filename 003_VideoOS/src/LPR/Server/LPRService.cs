@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 using System.IO;
 using System.ServiceProcess;
@@ -38,6 +39,10 @@ namespace VideoOS.LPR.Server
         /// </summary>
         public void StartService()
         {
+            // The engine and its country modules lie beside the server's exe, where EngineInfo and
+            // EngineProcess look for them; no host starts a service in that folder. The code base is
+            // the exe's own place even where a host runs a shadow copy.
+            Environment.CurrentDirectory = Path.GetDirectoryName(new Uri(typeof(LPRService).Assembly.CodeBase).LocalPath);
             FileLogger = new FileLogger(Path.Combine(Program.AppDataPath, ConfigurationManager.AppSettings["LogFilename"] ?? "LPRServer.log"));
             FileLogger.LogInfo("Starting LPR server.");
             StatusManager = new StatusManager();
