@@ -11,7 +11,7 @@ namespace VideoOS.LPR.Common.WCF
     /// </summary>
     public static class WebServiceSettings
     {
-        public const string Namespace = "http://videoos.net/2/XProtectLPRServerCommand";
+        public const string Namespace = "http://videoos.net/2/LPRServerCommand";
 
         private const int DefaultServerWebServicePort = 22334;
 
