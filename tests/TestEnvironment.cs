@@ -10,6 +10,8 @@ namespace LPR.Tests
 
 		static TestEnvironment()
 		{
+			// The pool starts with one thread a core and grows slowly, so the first test's 1 s timers came seconds late.
+			System.Threading.ThreadPool.SetMinThreads(16, 16);
 			Directory.CreateDirectory(Folder);
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "registry"));
 		}
