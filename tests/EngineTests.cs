@@ -97,7 +97,7 @@ namespace LPR.Tests
 		}
 
 		[Fact]
-		public void AnEngineThatExitsIsStartedAgainUnlessItsLibraryFailed()
+		public void AnEngineThatExitsOrHangsIsStartedAgainUnlessItsLibraryFailed()
 		{
 			string module = Path.Combine(Environment.CurrentDirectory, "intrada_cm_NOR2.dll");
 			Guid id = StartPreview("NOR");
@@ -106,6 +106,12 @@ namespace LPR.Tests
 
 			System.Diagnostics.Process.GetProcessById(first).Kill();
 			Assert.True(ServerFixture.WaitFor(() => Engines().Any(e => e != first), 10));
+
+			// A stopped engine answers no ALIVE poll: 10 s after the first one it is killed and started again.
+			int hung = Engines().Single();
+			System.Diagnostics.Process.Start("kill", "-STOP " + hung).WaitForExit();
+			Assert.True(ServerFixture.WaitFor(() => _fixture.Logged("Process did not respond to ALIVE message: Preview"), 25));
+			Assert.True(ServerFixture.WaitFor(() => Engines().Length == 1 && Engines()[0] != hung, 10));
 
 			File.Move(module, module + ".away");
 			try

@@ -42,6 +42,10 @@ namespace LPR.Tests
 
 				File.AppendAllText(file, new string('x', 100) + "\nend\n");
 				Assert.True(ServerFixture.WaitFor(() => last() == new string('x', 59) + Environment.NewLine + "end", 5), "capped: " + last());
+
+				// A log cut short, as by a rotation, is read again from its start.
+				File.WriteAllText(file, "restarted\n");
+				Assert.True(ServerFixture.WaitFor(() => last() == "restarted", 5), "truncated: " + last());
 			}
 			finally
 			{

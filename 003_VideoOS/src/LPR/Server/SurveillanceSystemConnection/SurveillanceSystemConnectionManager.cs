@@ -519,6 +519,11 @@ namespace VideoOS.LPR.Server.SurveillanceSystemConnection
             bool oldConnected;
             lock (this)
             {
+                // A tick that waited for Close finds the timer gone and does nothing.
+                if (_connectTimer == null)
+                {
+                    return;
+                }
                 // Stopped under the lock so a timer tick cannot overlap a running login. The timer
                 // is restarted only while the service is still disconnected.
                 _connectTimer.Stop();

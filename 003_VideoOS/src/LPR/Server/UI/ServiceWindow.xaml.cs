@@ -128,8 +128,8 @@ namespace VideoOS.LPR.Server.UI
                     _startStopServiceButton.IsEnabled = true;
 
                     // A failed start leaves the service not running, so the field is cleared and
-                    // the button offers "Start Service" again.
-                    if (!_lprService.IsRunning)
+                    // the button offers "Start Service" again. Closing the window may have cleared it already.
+                    if (_lprService != null && !_lprService.IsRunning)
                     {
                         _lprService = null;
                     }

@@ -225,22 +225,30 @@ namespace VideoOS.LPR.Server.VideoSources
                 {
                     LPRService.FileLogger.LogInfo("Writing " + _detectedLicensePlates.Count + " detected license plates to file cache.");
 
+                    TextWriter writer = null;
+
                     try
                     {
                         XmlSerializer serializer = new XmlSerializer(typeof(List<DetectedLicensePlate>));
-                        TextWriter writer = new StreamWriter(_detectedLicensePlateCacheFile, false, Encoding.UTF8);
+                        writer = new StreamWriter(_detectedLicensePlateCacheFile, false, Encoding.UTF8);
 
                         // Plates are saved only after every camera is closed, so no new detection
                         // is added to the list after it is written.
                         serializer.Serialize(writer, _detectedLicensePlates);
-                        writer.Close();
-                        writer.Dispose();
                     }
                     catch (Exception)
                     {
                         // If the write fails, the queued plates are lost, because the list is
                         // cleared below anyway.
                         LPRService.FileLogger.LogInfo("Writing detected license plates to file cache failed.");
+                    }
+                    finally
+                    {
+                        if (writer != null)
+                        {
+                            writer.Close();
+                            writer.Dispose();
+                        }
                     }
                 }
 
@@ -252,10 +260,13 @@ namespace VideoOS.LPR.Server.VideoSources
         // Message receiver for a license changed notification
         private Object LicenseChangedReceiver(VideoOS.Platform.Messaging.Message message, FQID sender, FQID related)
         {
-            // This runs on a messaging thread and reads _videoSources without taking its lock.
-            foreach (IVideoSource videoSource in _videoSources)
+            // This runs on a messaging thread, so it takes the lock that guards _videoSources.
+            lock (_videoSources)
             {
-                videoSource.ValidateLicense();
+                foreach (IVideoSource videoSource in _videoSources)
+                {
+                    videoSource.ValidateLicense();
+                }
             }
             return null;
         }

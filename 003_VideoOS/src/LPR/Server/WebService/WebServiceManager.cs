@@ -52,24 +52,35 @@ namespace VideoOS.LPR.Server.WebService
 
         void _webServiceDelayStartTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // Attempt to start the web service.
-            StartWebService();
-            // If OK, we can stop the timer.
-            if (_serviceHost != null)
+            lock (this)
             {
-                LPRService.FileLogger.LogInfo("LPR web service successfully started.");
-                StopWebServiceDelayStartTimer();
+                // A tick that waited for Close finds the timer stopped and starts nothing.
+                if (_webServiceDelayStartTimer == null)
+                {
+                    return;
+                }
+                // Attempt to start the web service.
+                StartWebService();
+                // If OK, we can stop the timer.
+                if (_serviceHost != null)
+                {
+                    LPRService.FileLogger.LogInfo("LPR web service successfully started.");
+                    StopWebServiceDelayStartTimer();
+                }
             }
         }
 
         internal void Close()
         {
-            StopWebServiceDelayStartTimer();
-
-            if (_serviceHost != null)
+            lock (this)
             {
-                _serviceHost.Close();
-                _serviceHost = null;
+                StopWebServiceDelayStartTimer();
+
+                if (_serviceHost != null)
+                {
+                    _serviceHost.Close();
+                    _serviceHost = null;
+                }
             }
         }
 

@@ -110,11 +110,12 @@ namespace VideoOS.LPR.Server.TrayController
 						try
 						{
 							_serverCommandClient.Close();
-							_serverCommandClient = null;
 						}
 						catch (Exception) // Taking the defensive approach here.
 						{
 						}
+						// Dropped even when Close throws, so the next poll builds a fresh client.
+						_serverCommandClient = null;
 					}
 				}
 			}

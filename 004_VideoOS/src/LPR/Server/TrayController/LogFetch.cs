@@ -51,8 +51,8 @@ namespace VideoOS.LPR.Server.TrayController
 
         // This part of the log message will be removed:
         // "    #8E360915FD3179FBCE0002E288B157D056D257620638CDBCE1A9E4E1AF20E0C22570A813F51AC77FC8473B8724CA8D35#"
-        // Remove whitespace, " #" and the trailing characters in set [0-9][A-F].
-        private readonly Regex _filterChecksum = new Regex(@"\s+#[0-9A-F]{30,}$", RegexOptions.CultureInvariant);
+        // Remove whitespace, " #", the trailing characters in set [0-9][A-F] and a closing "#".
+        private readonly Regex _filterChecksum = new Regex(@"\s+#[0-9A-F]{30,}#?$", RegexOptions.CultureInvariant);
 
         public LogFetch(string fileName)
         {
@@ -166,6 +166,12 @@ namespace VideoOS.LPR.Server.TrayController
                     {
                         byte[] readBytes = new byte[MaxBytes];
 
+                        // A file shorter than the last read, truncated or rotated, is read from its start
+                        if (fs.Length < _previousSeekPosition)
+                        {
+                            _previousSeekPosition = 0;
+                        }
+
                         // Restrict reading to the last MaxBytes
                         if (fs.Length - _previousSeekPosition > MaxBytes)
                         {
@@ -227,8 +233,8 @@ namespace VideoOS.LPR.Server.TrayController
         }
 
         /// <summary>
-        /// Removes only whitespace, then '#', then at least 30 uppercase hex digits at the very end
-        /// of a line. Shorter runs and lowercase digits stay.
+        /// Removes only whitespace, then '#', then at least 30 uppercase hex digits and an optional
+        /// '#' at the very end of a line. Shorter runs and lowercase digits stay.
         /// </summary>
         private string StripOffCheckSum(string line)
         {

@@ -41,6 +41,9 @@ namespace VideoOS.LPR.Server.TrayController
 		// The manager for command clients
 		private CommandClientManager _commandClientManager;
 
+		// The UI thread, where Exit runs when "-quit" sets the event
+		private readonly SynchronizationContext _uiContext = new WindowsFormsSynchronizationContext();
+
 		#endregion
 
 		/// <summary>.
@@ -154,13 +157,14 @@ namespace VideoOS.LPR.Server.TrayController
 		}
 
 		/// <summary>
-		/// Blocks until "-quit" sets the event. Exit then runs on this background thread.
+		/// Blocks until "-quit" sets the event. Exit then runs on the UI thread, once the
+		/// constructor has finished and the message loop runs.
 		/// </summary>
 		public static void WaitQuit(object data)
 		{
 			Program program = (Program)data;
 			waitHandle.WaitOne();
-			program.Exit();
+			program._uiContext.Post(state => program.Exit(), null);
 		}
 
 		/// <summary>

@@ -135,6 +135,8 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                             LPRService.FileLogger.LogInfo("EngineProcess: Process failed to stop: " + e.Message);
                         }
                     }
+                    _engineProcess.Dispose();
+                    _engineProcess = null;
                 }
 
                 if (_processAlivePollTimer != null)
@@ -231,8 +233,9 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                         
                     _engineProcess.StandardInput.WriteLine("SETTINGS_PATH\t" + settingsPath);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    LPRService.FileLogger.LogInfo("EngineProcess: Failed to set settings path: " + e.Message);
                 }
             }
         }
@@ -309,13 +312,22 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
         #region Process alive
 
         /// <summary>
-        /// Runs on a timer thread outside the lock; the timestamp is cleared again when the engine
-        /// answers ALIVE.
+        /// Runs on a timer thread; the timestamp marks the first unanswered poll and is cleared
+        /// again when the engine answers ALIVE. A tick that waited for Close finds no process.
         /// </summary>
         private void _processAlivePollTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            _engineProcess.StandardInput.WriteLine("ALIVE");
-            _lastUnrespondedProcessAlivePoll = DateTime.Now;
+            lock (_lock)
+            {
+                if (_engineProcess != null)
+                {
+                    _engineProcess.StandardInput.WriteLine("ALIVE");
+                    if (_lastUnrespondedProcessAlivePoll == DateTime.MinValue)
+                    {
+                        _lastUnrespondedProcessAlivePoll = DateTime.Now;
+                    }
+                }
+            }
         }
 
         #endregion
