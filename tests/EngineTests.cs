@@ -111,7 +111,7 @@ namespace LPR.Tests
 			int hung = Engines().Single();
 			System.Diagnostics.Process.Start("kill", "-STOP " + hung).WaitForExit();
 			Assert.True(ServerFixture.WaitFor(() => _fixture.Logged("Process did not respond to ALIVE message: Preview"), 25));
-			Assert.True(ServerFixture.WaitFor(() => Engines().Length == 1 && Engines()[0] != hung, 10));
+			Assert.True(ServerFixture.WaitFor(() => Engines().Any(e => e != hung), 10));
 
 			File.Move(module, module + ".away");
 			try

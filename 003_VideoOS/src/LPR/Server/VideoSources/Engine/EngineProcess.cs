@@ -164,7 +164,15 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
             {
                 if (_engineProcess != null)
                 {
-                    _engineProcess.StandardInput.WriteLine("TOKEN\t" + token);
+                    try
+                    {
+                        _engineProcess.StandardInput.WriteLine("TOKEN\t" + token);
+                    }
+                    catch (IOException)
+                    {
+                        // An engine that has exited has no input to write to; the status check
+                        // that follows finds it and starts it again.
+                    }
                 }
             }
         }

@@ -468,8 +468,16 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                         State = res;
 
                         // Atempt to start feed
-                        engineProcess.SetConfiguration(_item, _allItemCountryModules.ToArray());
-                        engineProcess.Start();
+                        try
+                        {
+                            engineProcess.SetConfiguration(_item, _allItemCountryModules.ToArray());
+                            engineProcess.Start();
+                        }
+                        catch (System.IO.IOException)
+                        {
+                            // An engine that exits at once has no input to write to; the status
+                            // check below finds it and starts it again.
+                        }
                     }
                     else
                     {
