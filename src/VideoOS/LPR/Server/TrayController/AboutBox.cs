@@ -33,12 +33,12 @@ namespace VideoOS.LPR.Server.TrayController
 			// Calc product version 1.0.0.c to 1.0.c.0
 			string revision;
 
-			int iTempVer;
+			int revisionNumber;
 			// Remember to support values up to 26 for Alphabet revision
-			if (int.TryParse(ProductInfo.Revision, NumberStyles.Integer, CultureInfo.InvariantCulture, out iTempVer) && iTempVer <= 26)
+			if (int.TryParse(ProductInfo.Revision, NumberStyles.Integer, CultureInfo.InvariantCulture, out revisionNumber) && revisionNumber <= 26)
 			{
 				// Revision 1 maps to 'a' and 26 maps to 'z'.
-				revision = ((char)((int)'a' + (iTempVer - 1))).ToString();
+				revision = ((char)((int)'a' + (revisionNumber - 1))).ToString();
 			}
 			else
 			{

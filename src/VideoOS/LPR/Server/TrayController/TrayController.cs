@@ -24,7 +24,7 @@ namespace VideoOS.LPR.Server.TrayController
         /// </summary>
         private NotifyIcon _notifyIcon;
         /// <summary>
-        /// The menu items are kept as fields because UpdateNotifiIcon toggles their Enabled and
+        /// The menu items are kept as fields because UpdateNotifyIcon toggles their Enabled and
         /// DefaultItem flags on every status change.
         /// </summary>
         private ContextMenu _contextMenu;
@@ -65,7 +65,7 @@ namespace VideoOS.LPR.Server.TrayController
         private AboutBox _aboutBoxForm;
 
         /// <summary>
-        /// Set only by UpdateNotifiIcon and true only while the service is reported as Stopped;
+        /// Set only by UpdateNotifyIcon and true only while the service is reported as Stopped;
         /// every other status clears it.
         /// </summary>
         private bool _allowChangeSettings;
@@ -126,7 +126,7 @@ namespace VideoOS.LPR.Server.TrayController
             _notifyIcon.Visible = true;
 
             // Uppdatera ikonen och associerat beteende
-            UpdateNotifiIcon(ServiceStatus.Indeterminate, null);
+            UpdateNotifyIcon(ServiceStatus.Indeterminate, null);
         }
 
         #region Updating the Notify Icon
@@ -141,7 +141,7 @@ namespace VideoOS.LPR.Server.TrayController
             // The enabled state of the status item is read right after the icon update, so it
             // reflects the new status; while the service is not running, an open status dialog is
             // closed rather than left showing stale data.
-            UpdateNotifiIcon(serviceExternalStatus, serviceInternalStatus);
+            UpdateNotifyIcon(serviceExternalStatus, serviceInternalStatus);
             if (_showStatusMenuItem.Enabled)
             {
                 StatusDialog.SetStatus(serviceInternalStatus);
@@ -387,7 +387,7 @@ namespace VideoOS.LPR.Server.TrayController
         /// </summary>
         /// <param name="serviceExternalStatus">Tjänstens externa status</param>
         /// <param name="serviceInternalStatus">Tjänstens interna status</param>
-        private void UpdateNotifiIcon(ServiceStatus serviceExternalStatus, GetStatusResp serviceInternalStatus)
+        private void UpdateNotifyIcon(ServiceStatus serviceExternalStatus, GetStatusResp serviceInternalStatus)
         {
             // Cleared up front so only the Stopped branch grants settings changes, including the
             // default branch for unknown values.

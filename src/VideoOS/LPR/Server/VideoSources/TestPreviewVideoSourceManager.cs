@@ -55,7 +55,7 @@ namespace VideoOS.LPR.Server.VideoSources
         }
 
         // Starts a test preview video source.
-        internal Guid StartTestPreivew(VideoSourceItem videoSourceItem)
+        internal Guid StartTestPreview(VideoSourceItem videoSourceItem)
         {
             // Synchronise the collections.
             lock (this)
@@ -83,7 +83,7 @@ namespace VideoOS.LPR.Server.VideoSources
         }
 
         // Stops a test preview video source.
-        internal void StopTestPreivew(Guid testPreviewId)
+        internal void StopTestPreview(Guid testPreviewId)
         {
             // Synchronise the collections.
             lock (this)
@@ -107,7 +107,7 @@ namespace VideoOS.LPR.Server.VideoSources
         }
 
         // Gets the status of a test preview video source.
-        internal VideoSourceStatus GetTestPreivewStatus(Guid testPreviewId)
+        internal VideoSourceStatus GetTestPreviewStatus(Guid testPreviewId)
         {
             // Synchronise the collections.
             lock (this)

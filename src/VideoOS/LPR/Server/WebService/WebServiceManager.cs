@@ -262,7 +262,7 @@ namespace VideoOS.LPR.Server.WebService
                     throw new FaultException<ServiceFault>(serviceFault, new FaultReason(faultReason), new FaultCode("Sender"));
                 }
 
-                return new TestPreviewStartResp { TestPreviewId = LPRService.TestPreviewVideoSourceManager.StartTestPreivew(item) };
+                return new TestPreviewStartResp { TestPreviewId = LPRService.TestPreviewVideoSourceManager.StartTestPreview(item) };
             }
             else
             {
@@ -278,7 +278,7 @@ namespace VideoOS.LPR.Server.WebService
 
             if (!managementServerId.Equals(Guid.Empty) && managementServerId.Equals(parameters.ManagementServerId))
             {
-                LPRService.TestPreviewVideoSourceManager.StopTestPreivew(parameters.TestPreviewId);
+                LPRService.TestPreviewVideoSourceManager.StopTestPreview(parameters.TestPreviewId);
                 return new TestPreviewStopResp();
             }
             else
@@ -295,7 +295,7 @@ namespace VideoOS.LPR.Server.WebService
 
             if (!managementServerId.Equals(Guid.Empty) && managementServerId.Equals(parameters.ManagementServerId))
             {
-                return new TestPreviewGetStatusResp { VideoSourceStatus = LPRService.TestPreviewVideoSourceManager.GetTestPreivewStatus(parameters.TestPreviewId) };
+                return new TestPreviewGetStatusResp { VideoSourceStatus = LPRService.TestPreviewVideoSourceManager.GetTestPreviewStatus(parameters.TestPreviewId) };
             }
             else
             {

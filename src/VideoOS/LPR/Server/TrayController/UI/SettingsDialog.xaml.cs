@@ -32,7 +32,7 @@ namespace VideoOS.LPR.Server.TrayController.UI
 
                 // The Closed handler resets the static field, so after closing, the next show
                 // creates a new window.
-                _settingsDialog.Closed += new EventHandler(_statusDialog_Closed);
+                _settingsDialog.Closed += new EventHandler(_settingsDialog_Closed);
                 _settingsDialog.Show();
             }
             else
@@ -66,7 +66,7 @@ namespace VideoOS.LPR.Server.TrayController.UI
         /// <summary>
         /// Event som manipulerar objektvariabeln _settingsDialog (för att hålla koll på om objektet R igång eller ej)
         /// </summary>
-        private static void _statusDialog_Closed(object sender, EventArgs e)
+        private static void _settingsDialog_Closed(object sender, EventArgs e)
         {
             _settingsDialog = null;
         }

@@ -304,7 +304,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
         /// Returns a copy of the queued plates and empties the queue, so each plate is handed out
         /// once.
         /// </summary>
-        public List<LicensePlateDetectionInfo> GetAndClearReturRecognitionData()
+        public List<LicensePlateDetectionInfo> GetAndClearReturnRecognitionData()
         {
             List<LicensePlateDetectionInfo> licensePlates;
             lock (_lock)

@@ -41,12 +41,12 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
         #endregion
 
         #region Events
-        public event EventHandler StateChanged = (param0, param1) =>
+        public event EventHandler StateChanged = (sender, e) =>
         {
         };
 
         public event LicensePlateEventArgs.LicensePlateDetectedHandler LicensePlateDetected =
-            (param0, param1) =>
+            (sender, e) =>
             {
             };
         #endregion
@@ -439,12 +439,12 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
             string oldToken = string.Empty;
             // The next start attempt is allowed only after this time; MinValue lets the first
             // attempt happen at once, MaxValue means never retry.
-            DateTime retryStarProcessTime = DateTime.MinValue;
+            DateTime retryStartProcessTime = DateTime.MinValue;
             while (!_stopThread)
             {
                 // A new process is started only when none is running and the retry delay has
                 // passed, so a failed start waits 30 seconds before the next attempt.
-                if (engineProcess == null && DateTime.Now > retryStarProcessTime)
+                if (engineProcess == null && DateTime.Now > retryStartProcessTime)
                 {
                     // Save current token variable
                     oldToken = _token;
@@ -487,7 +487,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                         engineProcess = null;
                         // After a failed start the loop keeps running with no process and tries
                         // again in 30 seconds.
-                        retryStarProcessTime = DateTime.Now.AddSeconds(30);
+                        retryStartProcessTime = DateTime.Now.AddSeconds(30);
                         State = res;
                     }
                 }
@@ -507,7 +507,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                     if (processStatus.HasReturnRecognitionData)
                     {
                         // Get return recognition data
-                        List<LicensePlateDetectionInfo> returnRecognitionInfo = engineProcess.GetAndClearReturRecognitionData();
+                        List<LicensePlateDetectionInfo> returnRecognitionInfo = engineProcess.GetAndClearReturnRecognitionData();
                         foreach (LicensePlateDetectionInfo licInfo in returnRecognitionInfo)
                         {
                             // If message has confidence then fire LicensePlateDetected event
@@ -521,7 +521,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                     // Map engine status to video source state
                     VideoSourceState vsState = VideoSourceState.OK;
                     // A process that has exited or stopped answering is closed here and restarted
-                    // on a later pass once retryStarProcessTime is reached.
+                    // on a later pass once retryStartProcessTime is reached.
                     if (!processStatus.IsProcessRunning || !processStatus.IsProcessAlive)
                     {
                         // If process has terminated or is not alive
@@ -540,19 +540,19 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                         {
                             // A library init error is treated as permanent, so this instance never
                             // starts the process again until the thread is restarted.
-                            retryStarProcessTime = DateTime.MaxValue;
+                            retryStartProcessTime = DateTime.MaxValue;
                         }
                         // If unable to connect then try back in 30 seconds
                         else if (errors.Contains("ERROR_CONNECTION") ||
                                  errors.Contains("ERROR_AUTHORIZATION"))
                         {
-                            retryStarProcessTime = DateTime.Now.AddSeconds(30);
+                            retryStartProcessTime = DateTime.Now.AddSeconds(30);
                         }
                         else
                         {
                             // Any other failure allows an immediate restart on the next pass,
                             // about 100 ms later.
-                            retryStarProcessTime = DateTime.Now;
+                            retryStartProcessTime = DateTime.Now;
                         }
                         engineProcess.Close();
                         engineProcess = null;

@@ -32,13 +32,13 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
         internal const string GROUP_ERROR_LIBRARY_INIT = "ERROR_LIBRARY_INIT";
         internal const string GROUP_ERROR_LIBRARY_FINALIZE = "ERROR_LIBRARY_FINALIZE";
         internal const string GROUP_ERROR_ANALYSIS = "ERROR_ANALYSIS";
-        internal const string GROUP_ERROR_ERROR_VIDEO_SOURCE = "ERROR_VIDEO_SOURCE";
+        internal const string GROUP_ERROR_VIDEO_SOURCE = "ERROR_VIDEO_SOURCE";
         internal const string GROUP_ERROR_PARENT_TIMEOUT = "ERROR_PARENT_TIMEOUT";
         internal const string GROUP_ERROR_INTERNAL = "ERROR_INTERNAL";
 
-        internal const string GROUP_RESOLVED_PREAMPLE = "RESOLVED_";
-        internal const string GROUP_WARNING_PREAMPLE = "WARNING_";
-        internal const string GROUP_ERROR_PREAMPLE = "ERROR_";
+        internal const string GROUP_RESOLVED_PREAMBLE = "RESOLVED_";
+        internal const string GROUP_WARNING_PREAMBLE = "WARNING_";
+        internal const string GROUP_ERROR_PREAMBLE = "ERROR_";
     }
     #endregion
 
@@ -72,19 +72,19 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
         public string[] Args { get; private set; }
 
         internal bool IsResolvedMessage =>
-            Message.StartsWith(ProcessOutputMessageConstants.GROUP_RESOLVED_PREAMPLE, StringComparison.Ordinal);
+            Message.StartsWith(ProcessOutputMessageConstants.GROUP_RESOLVED_PREAMBLE, StringComparison.Ordinal);
 
         internal bool IsWarningMessage =>
-            Message.StartsWith(ProcessOutputMessageConstants.GROUP_WARNING_PREAMPLE, StringComparison.Ordinal);
+            Message.StartsWith(ProcessOutputMessageConstants.GROUP_WARNING_PREAMBLE, StringComparison.Ordinal);
 
         internal bool IsErrorMessage =>
-            Message.StartsWith(ProcessOutputMessageConstants.GROUP_ERROR_PREAMPLE, StringComparison.Ordinal);
+            Message.StartsWith(ProcessOutputMessageConstants.GROUP_ERROR_PREAMBLE, StringComparison.Ordinal);
 
         internal string GetCorrespondingWarningMessage()
         {
             if (IsResolvedMessage)
-                return ProcessOutputMessageConstants.GROUP_WARNING_PREAMPLE +
-                       Message.Substring(ProcessOutputMessageConstants.GROUP_RESOLVED_PREAMPLE.Length);
+                return ProcessOutputMessageConstants.GROUP_WARNING_PREAMBLE +
+                       Message.Substring(ProcessOutputMessageConstants.GROUP_RESOLVED_PREAMBLE.Length);
             return string.Empty;
         }
     }
