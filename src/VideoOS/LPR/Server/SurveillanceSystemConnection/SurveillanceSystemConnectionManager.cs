@@ -45,7 +45,7 @@ namespace VideoOS.LPR.Server.SurveillanceSystemConnection
             // Runs once per AppDomain before first use. The MIP environment must be initialized
             // before any AddServer or Login call.
             LPRServerId = new Guid(LPRServerRegistryHelper.LPRServerId);
-            VideoOS.Platform.SDK.Environment.Initialize();
+            MIPEnvironment.Initialize();
         }
         #endregion
 
@@ -240,7 +240,7 @@ namespace VideoOS.LPR.Server.SurveillanceSystemConnection
                 if (IsConnected)
                 {
                     // Get configured URIs for the Log Service registered on the surveillance system server
-                    List<VideoOS.Platform.Configuration.ServiceURIInfo> uriInfoList = VideoOS.Platform.Configuration.Instance.GetRegisteredServiceUriInfo(VideoOS.Platform.Configuration.LogServiceId, VideoOS.Platform.Configuration.Instance.ServerFQID.ServerId);
+                    List<Configuration.ServiceURIInfo> uriInfoList = Configuration.Instance.GetRegisteredServiceUriInfo(Configuration.LogServiceId, Configuration.Instance.ServerFQID.ServerId);
 
                     // Pick the first URI
                     if (uriInfoList.Count > 0)
@@ -324,7 +324,7 @@ namespace VideoOS.LPR.Server.SurveillanceSystemConnection
             {
                 if (IsConnected)
                 {
-                    item = VideoOS.Platform.Configuration.Instance.GetItem(fqid);
+                    item = Configuration.Instance.GetItem(fqid);
                 }
             }
             return item;
@@ -627,7 +627,7 @@ namespace VideoOS.LPR.Server.SurveillanceSystemConnection
             try
             {
                 // Log in synchronously
-                VideoOS.Platform.SDK.Environment.Login(_serverUri, false);
+                MIPEnvironment.Login(_serverUri, false);
                 
                 // Exactly one cached login setting is expected, because RemoveAllServers runs on
                 // every logout and on every failed login. Any other count is treated as not

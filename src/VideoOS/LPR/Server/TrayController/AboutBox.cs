@@ -38,7 +38,7 @@ namespace VideoOS.LPR.Server.TrayController
 			if (int.TryParse(ProductInfo.Revision, NumberStyles.Integer, CultureInfo.InvariantCulture, out revisionNumber) && revisionNumber <= 26)
 			{
 				// Revision 1 maps to 'a' and 26 maps to 'z'.
-				revision = ((char)((int)'a' + (revisionNumber - 1))).ToString();
+				revision = ((char)('a' + revisionNumber - 1)).ToString();
 			}
 			else
 			{
@@ -46,12 +46,11 @@ namespace VideoOS.LPR.Server.TrayController
 				revision = ProductInfo.Revision;
 			}
 
-            // Now, do the version concat using current culture
-            CultureInfo currentCulture = CultureInfo.InstalledUICulture;
+            // Now, do the version concat using the installed UI culture
             // The revision letter follows Minor directly and the build goes in parentheses. For
             // example, Major "1", Minor "0", Revision "1" and Build "428" give "1.0a (428)".
             string version = string.Format(
-                currentCulture,
+                CultureInfo.InstalledUICulture,
                 "{0}.{1}{2} ({3})",
 				ProductInfo.Major,												// = Major
 				ProductInfo.Minor,												// = Minor

@@ -9,6 +9,7 @@ using VideoOS.LPR.Common.UI;
 using VideoOS.LPR.Common.UI.LPRServiceStatus;
 using VideoOS.LPR.Common.WCF.DataContracts;
 using System.Globalization;
+using VideoOS.Configuration;
 
 namespace VideoOS.LPR.Server.TrayController
 {
@@ -100,7 +101,7 @@ namespace VideoOS.LPR.Server.TrayController
             _showAboutMenuItem = new MenuItem(Strings.MenuItemShowAbout, new EventHandler(OnMenuItemShowAbout));
             // The product name is passed as a format argument, so the localized Exit text must
             // contain a {0} placeholder.
-            _exitMenuItem = new MenuItem(string.Format(CultureInfo.CurrentCulture, Strings.MenuItemExit, "XProtect LPR"), new EventHandler(OnMenuItemExit));
+            _exitMenuItem = new MenuItem(string.Format(CultureInfo.CurrentCulture, Strings.MenuItemExit, ProductInfo.ShortProductName), new EventHandler(OnMenuItemExit));
 
             // Skapa kontext.menyn för tray-ikonen
             _contextMenu = new ContextMenu();
@@ -461,7 +462,7 @@ namespace VideoOS.LPR.Server.TrayController
                     break;
             }
 
-            string text = string.Format(CultureInfo.CurrentCulture, Strings.TrayIconToolTipStatus, "XProtect LPR", statusText);
+            string text = string.Format(CultureInfo.CurrentCulture, Strings.TrayIconToolTipStatus, ProductInfo.ShortProductName, statusText);
             // The tray tooltip text is limited to 63 characters; longer text is cut, for example a
             // 90-character status keeps its first 63.
             if (text.Length > 63)

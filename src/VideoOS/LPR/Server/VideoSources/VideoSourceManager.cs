@@ -118,7 +118,7 @@ namespace VideoOS.LPR.Server.VideoSources
             LPRService.SurveillanceSystemConnectionManager.SystemConfigurationChanged += SurveillanceSystemConnectionManager_SystemConfigurationChanged;
 
             // Listen to license changed notifications from the surveillance system to be able to properly update the license validity for LPR camera instances.
-            _licenseChangedReceiverRegistrationObject = EnvironmentManager.Instance.RegisterReceiver(LicenseChangedReceiver, new MessageIdFilter(VideoOS.Platform.Messaging.MessageId.System.LicenseChangedIndication));
+            _licenseChangedReceiverRegistrationObject = EnvironmentManager.Instance.RegisterReceiver(LicenseChangedReceiver, new MessageIdFilter(MessageId.System.LicenseChangedIndication));
 
             // Runs once at startup in case the connection is already up; if it is not, it returns
             // at once and IsConnectedChanged runs it later.
@@ -258,7 +258,7 @@ namespace VideoOS.LPR.Server.VideoSources
         }
 
         // Message receiver for a license changed notification
-        private Object LicenseChangedReceiver(VideoOS.Platform.Messaging.Message message, FQID sender, FQID related)
+        private Object LicenseChangedReceiver(Message message, FQID sender, FQID related)
         {
             // This runs on a messaging thread, so it takes the lock that guards _videoSources.
             lock (_videoSources)

@@ -86,12 +86,12 @@ namespace VideoOS.LPR.Server.TrayController.UI
         /// <param name="e">Event som sker när dialogrutan har skapats klart</param>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            _addressTextBox.Text = VideoOS.LPR.Common.Config.LPRServerRegistryHelper.GetAddressPart(LPRServerRegistryHelper.ServerUri);
+            _addressTextBox.Text = LPRServerRegistryHelper.GetAddressPart(LPRServerRegistryHelper.ServerUri);
             // The port is written with the invariant culture, matching how _okButton_Click parses
             // it back.
-            _portTextBox.Text = VideoOS.LPR.Common.Config.LPRServerRegistryHelper.GetPortPart(LPRServerRegistryHelper.ServerUri).ToString(CultureInfo.InvariantCulture);
-            _userNameTextBox.Text = VideoOS.LPR.Common.Config.LPRServerRegistryHelper.ServerUserName;
-            _passwordPasswordBox.Password = VideoOS.LPR.Common.Config.LPRServerRegistryHelper.ServerPassword;
+            _portTextBox.Text = LPRServerRegistryHelper.GetPortPart(LPRServerRegistryHelper.ServerUri).ToString(CultureInfo.InvariantCulture);
+            _userNameTextBox.Text = LPRServerRegistryHelper.ServerUserName;
+            _passwordPasswordBox.Password = LPRServerRegistryHelper.ServerPassword;
         }
 
         /// <summary>

@@ -231,7 +231,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
 
                 try
                 {
-                    string settingsPath = Path.Combine(Program.AppDataPath);
+                    string settingsPath = Program.AppDataPath;
                     if (!Directory.Exists(settingsPath))
                     {
                         Directory.CreateDirectory(Program.AppDataPath);
@@ -360,7 +360,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
             }
 
             // Only log if not recognition
-            if (processOutputMessage != null && processOutputMessage.Type != "RECOGNITION")
+            if (processOutputMessage != null && processOutputMessage.Type != ProcessOutputMessageConstants.TYPE_RECOGNITION)
             {
                 LPRService.FileLogger.LogDebug("LPR Engine: " + processOutputMessage.RawMessage);
             }
@@ -387,18 +387,18 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                 if (processOutputMessage != null)
                 {
                     // Only log if not recognition
-                    if (processOutputMessage.Type != "RECOGNITION")
+                    if (processOutputMessage.Type != ProcessOutputMessageConstants.TYPE_RECOGNITION)
                     {
                         LPRService.FileLogger.LogDebug("LPR Engine: " + processOutputMessage.RawMessage);
                     }
 
                     switch (processOutputMessage.Type)
                     {
-                        case "TRACE":
+                        case ProcessOutputMessageConstants.TYPE_TRACE:
                             // Do nothing
                             break;
 
-                        case "ALIVE":
+                        case ProcessOutputMessageConstants.TYPE_ALIVE:
                             // An ALIVE reply clears the outstanding poll; its message, if numeric,
                             // is the current frame rate.
                             _lastUnrespondedProcessAlivePoll = DateTime.MinValue;
@@ -409,7 +409,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                             }
                             break;
 
-                        case "RECOGNITION":
+                        case ProcessOutputMessageConstants.TYPE_RECOGNITION:
                             // Remove last seen plates older than 5 seconds
                             // Do this for each recognition so the last plate will matter if it is the last message for a while
                             var plate = new LicensePlateDetectionInfo(processOutputMessage.Time, processOutputMessage.Message);
@@ -426,7 +426,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
 
                             break;
 
-                        case "LOG":
+                        case ProcessOutputMessageConstants.TYPE_LOG:
                             if (processOutputMessage.IsResolvedMessage)
                             {
                                 // A resolved message removes its matching warning; duplicate

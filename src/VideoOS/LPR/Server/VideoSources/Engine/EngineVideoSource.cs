@@ -536,15 +536,15 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                         // Figure out if process terminated because of recorder failure
                         List<string> errors = engineProcess.GetErrors();
                         // If library init failed then do not retry
-                        if (errors.Contains("ERROR_LIBRARY_INIT"))
+                        if (errors.Contains(ProcessOutputMessageConstants.GROUP_ERROR_LIBRARY_INIT))
                         {
                             // A library init error is treated as permanent, so this instance never
                             // starts the process again until the thread is restarted.
                             retryStartProcessTime = DateTime.MaxValue;
                         }
                         // If unable to connect then try back in 30 seconds
-                        else if (errors.Contains("ERROR_CONNECTION") ||
-                                 errors.Contains("ERROR_AUTHORIZATION"))
+                        else if (errors.Contains(ProcessOutputMessageConstants.GROUP_ERROR_CONNECTION) ||
+                                 errors.Contains(ProcessOutputMessageConstants.GROUP_ERROR_AUTHORIZATION))
                         {
                             retryStartProcessTime = DateTime.Now.AddSeconds(30);
                         }
@@ -569,7 +569,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                         List<string> warnings = engineProcess.GetWarnings();
                         // A lost video feed warning is reported as an error state; every other
                         // warning becomes a plain warning state.
-                        if (warnings.Contains("WARNING_VIDEO_FEED_LOST"))
+                        if (warnings.Contains(ProcessOutputMessageConstants.GROUP_WARNING_VIDEO_FEED_LOST))
                         {
                             vsState = VideoSourceState.ErrorVideoFeedLost;
                         }

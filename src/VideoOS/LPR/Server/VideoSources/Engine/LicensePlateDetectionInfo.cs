@@ -23,7 +23,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
         public string Style { get; set; }
         public float CharacterHeight { get; set; }
 
-        public Common.WCF.DataContracts.Point[] BoundingBox { get; set; }
+        public Point[] BoundingBox { get; set; }
 
         /// <summary>
         /// Up to four corner points are captured; a fourth group repeated with * keeps only its
@@ -41,7 +41,7 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
             if (m.Success)
             {
                 float f;
-                List<Common.WCF.DataContracts.Point> boundingBox = new List<Common.WCF.DataContracts.Point>();
+                List<Point> boundingBox = new List<Point>();
                 RegistrationNumber = m.Groups["plate"].Value;
                 // Culture-invariant parsing so a dot is always the decimal separator whatever the
                 // server locale.
@@ -54,16 +54,16 @@ namespace VideoOS.LPR.Server.VideoSources.Engine
                 float x, y;
                 if (Single.TryParse(m.Groups["x1"].Value, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out x) &&
                     Single.TryParse(m.Groups["y1"].Value, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out y))
-                    boundingBox.Add(new Common.WCF.DataContracts.Point{X = x, Y = y});
+                    boundingBox.Add(new Point{X = x, Y = y});
                 if (Single.TryParse(m.Groups["x2"].Value, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out x) &&
                     Single.TryParse(m.Groups["y2"].Value, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out y))
-                    boundingBox.Add(new Common.WCF.DataContracts.Point { X = x, Y = y });
+                    boundingBox.Add(new Point { X = x, Y = y });
                 if (Single.TryParse(m.Groups["x3"].Value, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out x) &&
                     Single.TryParse(m.Groups["y3"].Value, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out y))
-                    boundingBox.Add(new Common.WCF.DataContracts.Point { X = x, Y = y });
+                    boundingBox.Add(new Point { X = x, Y = y });
                 if (Single.TryParse(m.Groups["x4"].Value, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out x) &&
                     Single.TryParse(m.Groups["y4"].Value, NumberStyles.Float, NumberFormatInfo.InvariantInfo, out y))
-                    boundingBox.Add(new Common.WCF.DataContracts.Point { X = x, Y = y });
+                    boundingBox.Add(new Point { X = x, Y = y });
                 // The box holds only the corners that were present, so it may have 0 to 4 points.
                 BoundingBox = boundingBox.ToArray();
             }
